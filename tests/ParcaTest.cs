@@ -42,14 +42,14 @@ namespace Testler
             Sesler.Cal(Klip("d"), 1f, 1f, 0.1f);
             Sesler.Cal(Klip("e"), 1f, 1f, 0.3f);
             var kanal = UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Where(s => s.name == "KK_Sesler").ToArray();
-            Assert.Equal(new[] { "a", "e", "c" }, kanal.Select(s => s.clip.name));
+            Assert.Equal(new[] { "a", "c", "e" }, kanal.Select(s => s.clip.name).OrderBy(n => n));
             Assert.All(kanal, s => Assert.True(s.isPlaying));
 
             for (int i = 0; i < 600; i++) Sesler.Guncelle(1f / 60f, false);
             var muzik = UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Single(s => s.name == "KK_Muzik");
             Assert.Equal(0.12f, muzik.volume, 3);
             Sesler.Cal(Klip("f"), 1f, 1f, 1f);
-            Assert.Equal("f", kanal[1].clip.name);
+            Assert.Equal(new[] { "a", "c", "f" }, kanal.Select(s => s.clip.name).OrderBy(n => n));
             for (int i = 0; i < 30; i++) Sesler.Guncelle(1f / 60f, false);
             Assert.Equal(0.054f, muzik.volume, 3);
             for (int i = 0; i < 150; i++) Sesler.Guncelle(1f / 60f, true);
