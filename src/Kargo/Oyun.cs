@@ -59,7 +59,6 @@ namespace Kargo
             new GameObject("Gunes").AddComponent<Light>().type = LightType.Directional;
 
             Kamera = new GameObject("Kamera").AddComponent<Camera>();
-            Kamera.backgroundColor = new Color(0.55f, 0.75f, 0.95f);
             Kamera.transform.position = U(0, -2.3f, 2.4f);
             // Kasanın ortasına hafif aşağı bakar.
             KamIleri0 = (U(0, 1f, 1.5f) - Kamera.transform.position).normalized;

@@ -183,8 +183,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.1f;
-        public Color backgroundColor { get; set; }
         public float aspect => Screen.width / (float)Screen.height;
 
         public Vector3 WorldToViewportPoint(Vector3 p)

@@ -66,12 +66,10 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
     }
 
     public class RectTransform : Transform
@@ -127,7 +125,6 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Text : Graphic
@@ -136,7 +133,6 @@ namespace UnityEngine.UI
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
         public TextAnchor alignment { get; set; }
-        public FontStyle fontStyle { get; set; }
     }
 
     public class Image : Graphic { }

@@ -15,7 +15,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public Rigidbody attachedRigidbody => GetComponent<Rigidbody>();
         internal bool Etkin => enabled && this && gameObject.activeInHierarchy;
     }
 
@@ -29,7 +28,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
         public Vector3 linearVelocity { get; set; }
         public Vector3 angularVelocity { get; set; }
@@ -61,7 +59,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
     }
 
     public struct RaycastHit
@@ -69,7 +66,6 @@ namespace UnityEngine
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider.transform;
     }
 
     public static class Physics
@@ -145,7 +141,7 @@ namespace UnityEngine
                 var rb = c.GetComponent<Rigidbody>();
                 if (!rb) continue;
                 if (rb.isKinematic) { rb.temas.Clear(); continue; }
-                if (rb.useGravity) rb.linearVelocity += Physics.gravity * dt;
+                rb.linearVelocity += Physics.gravity * dt;
                 var w = rb.angularVelocity;
                 if (w.sqrMagnitude > 1e-8f) rb.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * rb.rotation;
                 var digerleri = hepsi.Where(d => !Kendi(c.transform, d.transform)).ToList();

@@ -277,7 +277,6 @@ namespace UnityEngine
 
         public static bool GetMouseButton(int d) => basili[d];
         public static bool GetMouseButtonDown(int d) => basili[d] && !onceki[d];
-        public static bool GetMouseButtonUp(int d) => !basili[d] && onceki[d];
         public static float GetAxis(string ad) => ad == "Mouse X" ? dx : ad == "Mouse Y" ? dy : 0f;
     }
 

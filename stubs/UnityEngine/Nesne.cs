@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { Self }
     public enum PrimitiveType { Cube, Quad }
     public enum FindObjectsInactive { Exclude, Include }
     public enum FindObjectsSortMode { None, InstanceID }
@@ -160,11 +160,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent
-        {
-            get { return ebeveyn; }
-            set { SetParent(value, true); }
-        }
+        public Transform parent => ebeveyn;
 
         public void SetParent(Transform p, bool dunyaKalsin = true)
         {
@@ -190,16 +186,10 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => ebeveyn ? Vector3.Scale(ebeveyn.lossyScale, localScale) : localScale;
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
-        public int childCount => cocuklar.Count;
-        public Transform GetChild(int i) => cocuklar[i];
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -207,15 +197,9 @@ namespace UnityEngine
             Vector3 s = lossyScale, y = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x != 0 ? y.x / s.x : 0, s.y != 0 ? y.y / s.y : 0, s.z != 0 ? y.z / s.z : 0);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-        public void Rotate(Vector3 eksen, float aci, Space uzay = Space.Self)
-        {
-            var q = Quaternion.AngleAxis(aci, eksen);
-            if (uzay == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
+        public void Rotate(Vector3 eksen, float aci, Space uzay) => localRotation = localRotation * Quaternion.AngleAxis(aci, eksen);
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r)
         {
