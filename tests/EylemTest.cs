@@ -32,6 +32,9 @@ namespace Testler
             var ekran = Ekran.Metinler();
             Assert.Equal(2, ekran.Count(m => m == "Ayşe"));
             Assert.Single(ekran, "Can");
+            H.Uygula("Koli", 6, "Deniz", "");
+            Assert.True(Sahne.Kadar(() => !H.YukGeliyor, 10));
+            Assert.Equal(32 + 2 + 6 + 1 + 6, o.KoliSayisi);
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace Testler
             Assert.Equal("Koli", Json.Str(s, "bilinmeyenHediye", null));
             Assert.Equal("Sandik", Json.Str(Json.Obj(fabrika, "olaylar"), "takip", null));
             Assert.Null(KKAyar.Birlestir(fabrika, D("{\"olaylar\":null}"))["olaylar"]);
+            Assert.Same(KKAyar.Birlestir(fabrika, null), KKAyar.Etkin);
             Assert.Empty(KKAyar.Birlestir(null, null));
         }
 
@@ -86,6 +87,10 @@ namespace Testler
         [InlineData("{\"a\":1")]
         [InlineData("[1,2")]
         [InlineData("\"abc")]
+        [InlineData("{")]
+        [InlineData("{\"a\":1,")]
+        [InlineData("\"a\\")]
+        [InlineData("\"\\u12")]
         [InlineData("@")]
         public void ObneRex_KKJson_bozuk_girdide_FormatException_atar(string s)
         {

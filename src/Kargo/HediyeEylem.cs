@@ -950,16 +950,16 @@ namespace Kargo
         public bool YukGeliyor => ucan > 0 || calisan.Contains("kafes");
         /// <summary>
         /// Each tool name has its own queue, so different tools run side by side while the same
-        /// tool runs one job at a time. A job offered while four are already waiting is dropped
-        /// silently.
+        /// tool runs one job at a time. A job offered while eighteen are already waiting (the highest
+        /// per-gift cap, Koli at strength 3) is dropped silently.
         /// </summary>
         void Sira(string arac, System.Func<IEnumerator> f)
         {
             if (!sira.TryGetValue(arac, out var q)) sira[arac] = q = new Queue<System.Func<IEnumerator>>();
-            if (q.Count < 4) q.Enqueue(f);
+            if (q.Count < 18) q.Enqueue(f);
             // StartCoroutine runs SiraCalis up to its first yield, so the name is added to calisan
             // before this returns. Repeated calls in the same frame therefore start no second
-            // runner. A job the runner has already taken does not count toward the four.
+            // runner. A job the runner has already taken does not count toward the eighteen.
             if (!calisan.Contains(arac)) StartCoroutine(SiraCalis(arac));
         }
         IEnumerator SiraCalis(string arac)

@@ -17,7 +17,7 @@ namespace ObneRex
         {
             // Copy so the caller's defaults stay untouched; null defaults start empty.
             var s = new Dictionary<string, object>(varsayilan ?? new Dictionary<string, object>());
-            if (gelen == null) return s;
+            if (gelen == null) return Etkin = s;
             foreach (var kv in gelen)
             {
                 var mevcut = s.ContainsKey(kv.Key) ? s[kv.Key] as Dictionary<string, object> : null;

@@ -62,8 +62,8 @@ namespace ObneRex
             // Fabrika ayarı; aracıdan gelen ayar hep bunun üstüne birleşir.
             var t = Resources.Load<TextAsset>("KKAyar");
             fabrika = t != null ? KKJson.Parse(t.text) as Dictionary<string, object> : null;
-            // Gelen ayar yokken Birlestir Etkin'e dokunmaz; fabrika ayarı burada etkin olur.
-            KKAyar.Etkin = KKAyar.Birlestir(fabrika, null);
+            // Gelen ayar yokken fabrika ayarı etkin olur.
+            KKAyar.Birlestir(fabrika, null);
         }
 
         void Start()

@@ -120,7 +120,7 @@ namespace ObneRex
 
         private static string Metin(string s, ref int i)
         {
-            if (s[i] != '"') throw new FormatException("'\"' bekleniyordu");
+            if (i >= s.Length || s[i] != '"') throw new FormatException("'\"' bekleniyordu");
             i++;
             var sb = new StringBuilder();
             while (i < s.Length)
@@ -128,6 +128,8 @@ namespace ObneRex
                 char c = s[i++];
                 if (c == '"') return sb.ToString();
                 if (c != '\\') { sb.Append(c); continue; }
+                // Metin kaçıştan ya da \u'nun dört hanesinden önce biterse aşağıdaki "metin bitmedi".
+                if (i >= s.Length || (s[i] == 'u' && i + 5 > s.Length)) break;
                 char k = s[i++];
                 switch (k)
                 {
