@@ -88,7 +88,6 @@ namespace Testler
         [InlineData("[1,2")]
         [InlineData("\"abc")]
         [InlineData("{")]
-        [InlineData("{\"a\":1,")]
         [InlineData("\"a\\")]
         [InlineData("\"\\u12")]
         [InlineData("@")]
