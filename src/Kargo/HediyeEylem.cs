@@ -110,11 +110,11 @@ namespace Kargo
             // j copies i because the lambdas run later, and the for variable is shared across
             // iterations. Types cycle Orta, Kucuk, Buyuk.
             if (aksiyon == "Koli") for (int i = 0; i < Mathf.Min(kat, 6 * kendi); i++)
-                { int j = i; Sira("koli", () => KoliAt(KoliTur(j), ad, avatar, true, 0.25f)); }
+                { int j = i; Sira("koli", () => KoliAt(SiradakiTur(j), ad, avatar, true, 0.25f)); }
             else if (aksiyon == "KoliYagmuru") for (int i = 0; i < Mathf.Min(kat, 2 * kendi); i++)
                     Sira("koli", () => Yagmur(ad, avatar));
             else if (aksiyon == "Sandik") for (int i = 0; i < Mathf.Min(kat, 3 * kendi); i++)
-                    Sira("koli", () => KoliAt(Kargo.KoliTur.Sandik, ad, avatar, true, 0.6f));
+                    Sira("koli", () => KoliAt(KoliTur.Sandik, ad, avatar, true, 0.6f));
             else if (aksiyon == "Yayli") for (int i = 0; i < Mathf.Min(kat, 2 * kendi); i++)
                     Sira("koli", () => YayliAt(ad, avatar));
             else if (aksiyon == "Kafes") Sira("kafes", () => Kafes(ad, avatar));
@@ -132,9 +132,9 @@ namespace Kargo
             return true;
         }
 
-        KoliTur KoliTur(int i)
+        KoliTur SiradakiTur(int i)
         {
-            switch (i % 3) { case 0: return Kargo.KoliTur.Orta; case 1: return Kargo.KoliTur.Kucuk; default: return Kargo.KoliTur.Buyuk; }
+            switch (i % 3) { case 0: return KoliTur.Orta; case 1: return KoliTur.Kucuk; default: return KoliTur.Buyuk; }
         }
 
         // ---------------------------------------------------------------- Koliciklari
@@ -173,7 +173,7 @@ namespace Kargo
             Vector3 sp = new(taraf * 0.95f, -2.5f, 2f);
             oyun.Koy(k, sp, Random.Range(-20f, 20f));
             k.Durum(KoliDurum.Icerde);
-            float sure = t == Kargo.KoliTur.Sandik ? 0.95f : 0.8f;
+            float sure = t == KoliTur.Sandik ? 0.95f : 0.8f;
             // The rotated collider centre is subtracted, so the collider centre, not the pivot,
             // lands 0.12 above the chosen point.
             var fark = U(bm + new Vector3(0, 0, 0.12f)) - k.transform.position - k.transform.rotation * k.bc.center;
@@ -200,7 +200,7 @@ namespace Kargo
             for (int i = 0; i < 6; i++)
             {
                 // Types run Kucuk, Buyuk, Orta twice. Only the first box gets a label.
-                yield return KoliAt(KoliTur(i + 1), ad, avatar, i == 0, 0.22f);
+                yield return KoliAt(SiradakiTur(i + 1), ad, avatar, i == 0, 0.22f);
             }
             yield return new WaitForSeconds(0.4f);
         }
@@ -213,12 +213,12 @@ namespace Kargo
             // This extra count keeps YukGeliyor true while the box is looked up. KoliAt also adds
             // its own count.
             ucan++;
-            yield return KoliAt(Kargo.KoliTur.Yayli, ad, avatar, true, 0f);
+            yield return KoliAt(KoliTur.Yayli, ad, avatar, true, 0f);
             ucan--;
             Koli k = null;
             // When several boxes match, the last one in Aktif wins. A yayliBitis of 0 marks a
             // spring box whose timer has not started.
-            foreach (var c in oyun.Aktif) if (c.tur == Kargo.KoliTur.Yayli && c.sahip == ad && c.yayliBitis == 0) k = c;
+            foreach (var c in oyun.Aktif) if (c.tur == KoliTur.Yayli && c.sahip == ad && c.yayliBitis == 0) k = c;
             if (!k) yield break;
             k.yayliBitis = Time.time + 7f;
             float sonTik = 0;
@@ -254,7 +254,7 @@ namespace Kargo
             // that crosses the target is still added.
             for (int i = 0; i < 14 && eklenen < hedef; i++)
             {
-                var t = i % 2 == 0 ? Kargo.KoliTur.Kucuk : Kargo.KoliTur.Orta;
+                var t = i % 2 == 0 ? KoliTur.Kucuk : KoliTur.Orta;
                 var d = oyun.Al(t);
                 // Each box spawns 0.04 higher in z, and the clamps below keep spawns inside the
                 // trunk.
@@ -277,15 +277,15 @@ namespace Kargo
 
         IEnumerator Kafes(string ad, string avatar)
         {
-            var k = oyun.Al(Kargo.KoliTur.Kafes);
+            var k = oyun.Al(KoliTur.Kafes);
             k.sahip = ad; k.sahipFoto = avatar;
             k.rb.isKinematic = true;
-            var yer = new Vector3(0.05f, -0.95f, 1.2f + oyun.Boyut(Kargo.KoliTur.Kafes).z / 2 + 0.01f);
+            var yer = new Vector3(0.05f, -0.95f, 1.2f + oyun.Boyut(KoliTur.Kafes).z / 2 + 0.01f);
             var ustZ = 7.5f;
             vinc.gameObject.SetActive(true);
             float t = 0, sure = 2.6f;
             Sesler.Cal(Sesler.Motor(), 0.7f, 0.85f, 1.2f);
-            float D = oyun.Boyut(Kargo.KoliTur.Kafes).z;
+            float D = oyun.Boyut(KoliTur.Kafes).z;
             if (Arayuz.Ornek) k.etiket = Arayuz.Ornek.EtiketEkle(k.transform, ad, avatar, D + 0.2f, 600);
             while (t < sure)
             {
@@ -309,13 +309,13 @@ namespace Kargo
             while (t < 0.8f) { t += Time.deltaTime; vinc.position += S.Yukari * Time.deltaTime * 0.5f; yield return null; }
             // This keeps the "kafes" queue busy until the cage opens or leaves play. YukGeliyor
             // stays true, and the next cage waits.
-            while (k && k.gameObject.activeSelf && k.tur == Kargo.KoliTur.Kafes && k.tik < k.GerekenTik)
+            while (k && k.gameObject.activeSelf && k.tur == KoliTur.Kafes && k.tik < k.GerekenTik)
                 yield return null;
         }
 
         void VincKonum(Koli kafes)
         {
-            var bm = oyun.Bk(kafes.rb.position) + new Vector3(-0.16f, 0, oyun.Boyut(Kargo.KoliTur.Kafes).z + 0.05f);
+            var bm = oyun.Bk(kafes.rb.position) + new Vector3(-0.16f, 0, oyun.Boyut(KoliTur.Kafes).z + 0.05f);
             vinc.position = oyun.U(bm);
             vinc.rotation = oyun.Sablon("Esya_Vinc").rotation;
         }
@@ -338,7 +338,7 @@ namespace Kargo
                 var kz = oyun.Bk(kadar).z;
                 // The cage children are sorted by their size in the U frame's z. Above 0.5 is
                 // Buyuk, above 0.33 is Orta, and the rest are Kucuk.
-                var t = Mathf.Abs(kz) > 0.5f ? Kargo.KoliTur.Buyuk : Mathf.Abs(kz) > 0.33f ? Kargo.KoliTur.Orta : Kargo.KoliTur.Kucuk;
+                var t = Mathf.Abs(kz) > 0.5f ? KoliTur.Buyuk : Mathf.Abs(kz) > 0.33f ? KoliTur.Orta : KoliTur.Kucuk;
                 liste.Add((t, oyun.Bk(b.center), c.eulerAngles.y));
                 c.gameObject.SetActive(false);
             }
@@ -370,7 +370,7 @@ namespace Kargo
                 float u = t2 / sure;
                 // Ease-in: the cage starts slowly and rises 7 units over 2.2 s.
                 u *= u;
-                var p = bas + new Vector3(0, 0, oyun.Boyut(Kargo.KoliTur.Kafes).z / 2 + u * 7f);
+                var p = bas + new Vector3(0, 0, oyun.Boyut(KoliTur.Kafes).z / 2 + u * 7f);
                 oyun.Koy(kafes, p, 0f);
                 VincKonum(kafes);
                 yield return null;
@@ -388,7 +388,7 @@ namespace Kargo
         {
             var aday = new List<Koli>();
             foreach (var k in oyun.Aktif)
-                if (k.durum == KoliDurum.Icerde && !k.bantli && (k.tur == Kargo.KoliTur.Kucuk || k.tur == Kargo.KoliTur.Orta || k.tur == Kargo.KoliTur.Buyuk))
+                if (k.durum == KoliDurum.Icerde && !k.bantli && (k.tur == KoliTur.Kucuk || k.tur == KoliTur.Orta || k.tur == KoliTur.Buyuk))
                     if (oyun.Icinde(k)) aday.Add(k);
             var kp = oyun.Kamera.transform.position;
             aday.Sort((a, b) => (a.rb.position - kp).sqrMagnitude.CompareTo((b.rb.position - kp).sqrMagnitude));
@@ -647,7 +647,7 @@ namespace Kargo
             float agir = 0;
             var aday = new List<Koli>();
             foreach (var k in oyun.Aktif)
-                if (k.durum == KoliDurum.Icerde && k.tur != Kargo.KoliTur.Kafes && oyun.Icinde(k)) aday.Add(k);
+                if (k.durum == KoliDurum.Icerde && k.tur != KoliTur.Kafes && oyun.Icinde(k)) aday.Add(k);
             // Sorted by the U-frame y plus 0.15·|x|, so boxes near the middle and low in y go
             // first.
             aday.Sort((a, b) => (oyun.Bk(a.rb.position).y + Mathf.Abs(oyun.Bk(a.rb.position).x) * 0.15f).CompareTo(oyun.Bk(b.rb.position).y + Mathf.Abs(oyun.Bk(b.rb.position).x) * 0.15f));
@@ -759,7 +759,7 @@ namespace Kargo
                 Koli en = null;
                 float kucuk = 1e9f;
                 foreach (var k in oyun.Aktif)
-                    if (k.durum == KoliDurum.Icerde && k.tur != Kargo.KoliTur.Kafes && k.tur != Kargo.KoliTur.Sandik && oyun.Icinde(k))
+                    if (k.durum == KoliDurum.Icerde && k.tur != KoliTur.Kafes && k.tur != KoliTur.Sandik && oyun.Icinde(k))
                     {
                         float m = (k.rb.worldCenterOfMass - agizU).sqrMagnitude;
                         if (m < kucuk) { kucuk = m; en = k; }
