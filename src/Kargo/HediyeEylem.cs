@@ -158,8 +158,8 @@ namespace Kargo
                 // The box top must stay under 3.84, and the spot must be free by oyun.Bos.
                 if (bm.z + b.z / 2 < 3.84f && oyun.Bos(t, bm, 0.02f)) return bm;
             }
-            // After 14 failed tries this spot is used unchecked. z is always 3.2.
-            return new Vector3(Random.Range(-0.6f, 0.6f), 0.9f, Mathf.Min(3.42f, 3.2f));
+            // After 14 failed tries this spot is used unchecked.
+            return new Vector3(Random.Range(-0.6f, 0.6f), 0.9f, 3.2f);
         }
 
         IEnumerator KoliAt(KoliTur t, string ad, string avatar, bool etiket, float bekle)
@@ -285,8 +285,8 @@ namespace Kargo
             vinc.gameObject.SetActive(true);
             float t = 0, sure = 2.6f;
             Sesler.Cal(Sesler.Motor(), 0.7f, 0.85f, 1.2f);
-            float D = oyun.Boyut(KoliTur.Kafes).z;
-            if (Arayuz.Ornek) k.etiket = Arayuz.Ornek.EtiketEkle(k.transform, ad, avatar, D + 0.2f, 600);
+            float boy = oyun.Boyut(KoliTur.Kafes).z;
+            if (Arayuz.Ornek) k.etiket = Arayuz.Ornek.EtiketEkle(k.transform, ad, avatar, boy + 0.2f, 600);
             while (t < sure)
             {
                 t += Time.deltaTime;
@@ -334,8 +334,7 @@ namespace Kargo
             {
                 if (!c.name.StartsWith("KafesIcKoli")) continue;
                 var b = c.GetComponent<Renderer>().bounds;
-                var kadar = new Vector3(b.size.x, b.size.y, b.size.z);
-                var kz = oyun.Bk(kadar).z;
+                var kz = oyun.Bk(b.size).z;
                 // The cage children are sorted by their size in the U frame's z. Above 0.5 is
                 // Buyuk, above 0.33 is Orta, and the rest are Kucuk.
                 var t = Mathf.Abs(kz) > 0.5f ? KoliTur.Buyuk : Mathf.Abs(kz) > 0.33f ? KoliTur.Orta : KoliTur.Kucuk;
@@ -362,7 +361,6 @@ namespace Kargo
                 kafes.etiket = null;
             }
             Sesler.Cal(Sesler.Motor(), 0.6f, 1f, 1f);
-            var bas = merkez;
             float t2 = 0, sure = 2.2f;
             while (t2 < sure)
             {
@@ -370,7 +368,7 @@ namespace Kargo
                 float u = t2 / sure;
                 // Ease-in: the cage starts slowly and rises 7 units over 2.2 s.
                 u *= u;
-                var p = bas + new Vector3(0, 0, oyun.Boyut(KoliTur.Kafes).z / 2 + u * 7f);
+                var p = merkez + new Vector3(0, 0, oyun.Boyut(KoliTur.Kafes).z / 2 + u * 7f);
                 oyun.Koy(kafes, p, 0f);
                 VincKonum(kafes);
                 yield return null;
@@ -422,7 +420,7 @@ namespace Kargo
 
         void Bantla(Koli k)
         {
-            static Quaternion LookYukari(Vector3 p, Vector3 a) => Quaternion.LookRotation(Vector3.Cross(p, a), a);
+            static Quaternion YukariBak(Vector3 p, Vector3 a) => Quaternion.LookRotation(Vector3.Cross(p, a), a);
             k.bantli = true;
             var sablon = oyun.Sablon("Esya_BantSerit");
             if (!k.bant)
@@ -437,33 +435,32 @@ namespace Kargo
             }
             k.bant.SetActive(true);
 
-            var AS = oyun.S;
             var yer = -oyun.KamIleri0;
             var v = yer;
             // No dot product of unit vectors is below −1, so the first axis always replaces this
             // start value. The face most toward −KamIleri0 is chosen.
-            float acken = -2f;
+            float enIyi = -2f;
             var kt = k.transform;
-            foreach (var ekolay in new[] { kt.right, -kt.right, kt.forward, -kt.forward, kt.up, -kt.up })
+            foreach (var yuz in new[] { kt.right, -kt.right, kt.forward, -kt.forward, kt.up, -kt.up })
             {
-                float kayma = Vector3.Dot(ekolay, yer);
-                if (kayma > acken) { acken = kayma; v = ekolay; }
+                float benzerlik = Vector3.Dot(yuz, yer);
+                if (benzerlik > enIyi) { enIyi = benzerlik; v = yuz; }
             }
             var b = k.bc.bounds.extents;
             // This is the box's half-size along v, found by projecting the world bounds extents.
-            float Dv = Mathf.Abs(v.x) * b.x + Mathf.Abs(v.y) * b.y + Mathf.Abs(v.z) * b.z;
-            var dik = Vector3.Cross(AS.Yukari, v).normalized;
-            float Dd = Mathf.Abs(dik.x) * b.x + Mathf.Abs(dik.y) * b.y + Mathf.Abs(dik.z) * b.z;
-            var rot = LookYukari(Quaternion.AngleAxis(24f, v) * dik, v) * Quaternion.Inverse(LookYukari(AS.Sag, AS.Yukari));
+            float yariV = Mathf.Abs(v.x) * b.x + Mathf.Abs(v.y) * b.y + Mathf.Abs(v.z) * b.z;
+            var dik = Vector3.Cross(S.Yukari, v).normalized;
+            float yariDik = Mathf.Abs(dik.x) * b.x + Mathf.Abs(dik.y) * b.y + Mathf.Abs(dik.z) * b.z;
+            var rot = YukariBak(Quaternion.AngleAxis(24f, v) * dik, v) * Quaternion.Inverse(YukariBak(S.Sag, S.Yukari));
             k.bant.transform.rotation = rot * sablon.rotation;
-            // The net offset along v is Dv − 0.006.
-            k.bant.transform.position = k.bc.bounds.center + v * (Dv + 0.004f) - v * 0.01f;
-            // A strip tilted 24° needs 1/cos 24° ≈ 1.095 more length. With Dd = 0.2 the length is
-            // 0.4 · 0.96 / 0.9135 ≈ 0.42.
-            float yaricap = Dd * 2 * 0.96f / Mathf.Cos(24f * Mathf.Deg2Rad);
-            var yerel = Quaternion.Inverse(sablon.rotation) * AS.Sag;
+            // The net offset along v is yariV − 0.006.
+            k.bant.transform.position = k.bc.bounds.center + v * (yariV + 0.004f) - v * 0.01f;
+            // A strip tilted 24° needs 1/cos 24° ≈ 1.095 more length. With yariDik = 0.2 the
+            // length is 0.4 · 0.96 / 0.9135 ≈ 0.42.
+            float uzunluk = yariDik * 2 * 0.96f / Mathf.Cos(24f * Mathf.Deg2Rad);
+            var yerel = Quaternion.Inverse(sablon.rotation) * S.Sag;
             // Only the template axis that maps to the world right axis is stretched.
-            k.bant.transform.localScale = new Vector3(Mathf.Abs(yerel.x) > 0.5f ? yaricap : 1f, Mathf.Abs(yerel.y) > 0.5f ? yaricap : 1f, Mathf.Abs(yerel.z) > 0.5f ? yaricap : 1f);
+            k.bant.transform.localScale = new Vector3(Mathf.Abs(yerel.x) > 0.5f ? uzunluk : 1f, Mathf.Abs(yerel.y) > 0.5f ? uzunluk : 1f, Mathf.Abs(yerel.z) > 0.5f ? uzunluk : 1f);
         }
 
         // ---------------------------------------------------------------- Tokat - kopuk el
@@ -831,9 +828,9 @@ namespace Kargo
 
         IEnumerator Sarsinti()
         {
-            var kam = oyun.Kamyon;
-            var rb = kam.GetComponent<Rigidbody>();
-            var p0 = kam.position; var r0 = kam.rotation;
+            var kamyon = oyun.Kamyon;
+            var rb = kamyon.GetComponent<Rigidbody>();
+            var p0 = kamyon.position; var r0 = kamyon.rotation;
             Sesler.Cal(Sesler.Motor(), 0.9f, 0.6f, 1.5f);
             Sesler.Cal(Sesler.Gum(), 1f, 0.5f, 1.5f);
             foreach (var k in oyun.Aktif)
@@ -858,12 +855,12 @@ namespace Kargo
                 var r = r0 * Quaternion.AngleAxis(salinti * 1.6f, oyun.S.Ileri) * Quaternion.AngleAxis(Mathf.Sin(t * 17f) * 0.5f * (1 - t / sure), oyun.S.Sag);
                 var p = p0 + oyun.S.Yukari * Mathf.Abs(Mathf.Sin(t * 14f)) * 0.04f * (1 - t / sure);
                 if (rb) { rb.MovePosition(p); rb.MoveRotation(r); }
-                else kam.SetPositionAndRotation(p, r);
+                else kamyon.SetPositionAndRotation(p, r);
                 yield return new WaitForFixedUpdate();
             }
             // The exact start pose is restored, so no drift from the shake remains.
             if (rb) { rb.MovePosition(p0); rb.MoveRotation(r0); }
-            else kam.SetPositionAndRotation(p0, r0);
+            else kamyon.SetPositionAndRotation(p0, r0);
             yield return new WaitForSeconds(0.6f);
         }
 
