@@ -59,7 +59,7 @@ namespace Kargo
                 if (s[i] == '\\')
                 {
                     i++; char k = s[i];
-                    if (k == 'u') { sb.Append((char)int.Parse(s.Substring(i + 1, 4), System.Globalization.NumberStyles.HexNumber)); i += 5; }
+                    if (k == 'u') { sb.Append((char)int.Parse(s.Substring(i + 1, 4), NumberStyles.HexNumber)); i += 5; }
                     else { sb.Append(k == 'n' ? '\n' : k == 't' ? '\t' : k == 'r' ? '\r' : k == 'f' ? '\f' : k == 'b' ? '\b' : k); i++; }
                 }
                 else { sb.Append(s[i]); i++; }

@@ -24,19 +24,19 @@ namespace Kargo
         /// Set once Start runs; Istendi only reports whether the -otomatik flag was passed.
         /// </summary>
         public static bool Etkin { get; private set; }
-        public static bool Istendi => System.Array.IndexOf(System.Environment.GetCommandLineArgs(), "-otomatik") >= 0;
+        public static bool Istendi => Array.IndexOf(Environment.GetCommandLineArgs(), "-otomatik") >= 0;
         string klasor;
 
         static string Arg(string ad, string vars)
         {
-            string[] a = System.Environment.GetCommandLineArgs();
-            int i = System.Array.IndexOf(a, ad);
+            string[] a = Environment.GetCommandLineArgs();
+            int i = Array.IndexOf(a, ad);
             // Returns the value after the flag. It falls back to the default when the flag is
             // missing, is the last argument, or is followed by another flag, so "-sure -video"
             // yields the default.
             return i >= 0 && i + 1 < a.Length && !a[i + 1].StartsWith("-") ? a[i + 1] : vars;
         }
-        static bool Var(string ad) => System.Array.IndexOf(System.Environment.GetCommandLineArgs(), ad) >= 0;
+        static bool Var(string ad) => Array.IndexOf(Environment.GetCommandLineArgs(), ad) >= 0;
 
         private void Start()
         {
@@ -65,7 +65,7 @@ namespace Kargo
                 if (kapakKaresi) { i--; continue; } // kapak grafiği ayrı alınıyor
                 var t = ScreenCapture.CaptureScreenshotAsTexture();
                 File.WriteAllBytes(Path.Combine(kl, $"v_{i:0000}.jpg"), t.EncodeToJPG(93));
-                UnityEngine.Object.Destroy(t);
+                Destroy(t);
             }
             // Setting 0 returns game time to normal.
             Time.captureFramerate = 0;
@@ -77,7 +77,7 @@ namespace Kargo
         IEnumerator Arayuzsuz(string ad, int buyut)
         {
             yield return null;
-            var tuval = UnityEngine.Object.FindObjectsByType<Canvas>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
+            var tuval = FindObjectsByType<Canvas>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             // Only screen-space canvases are hidden; world-space canvases belong to the scene and
             // stay visible.
             foreach (Canvas c in tuval) if (c.renderMode != RenderMode.WorldSpace) c.enabled = false;
@@ -85,7 +85,7 @@ namespace Kargo
             yield return new WaitForEndOfFrame();
             var t = ScreenCapture.CaptureScreenshotAsTexture(buyut);
             File.WriteAllBytes(Path.Combine(klasor, "K_" + ad + ".png"), t.EncodeToPNG());
-            UnityEngine.Object.Destroy(t);
+            Destroy(t);
             // Canvases destroyed in the meantime are skipped by the null check.
             foreach (Canvas c in tuval) if (c) c.enabled = true;
             yield return null;
@@ -127,8 +127,8 @@ namespace Kargo
             yield return new WaitForSeconds(2f);
             Cek("00_menu");
             yield return new WaitForSeconds(0.5f);
-            var sc = Arayuz.Ornek;
-            sc.TestHazir();
+            var arayuz = Arayuz.Ornek;
+            arayuz.TestHazir();
             yield return new WaitForSeconds(1.5f);
             Cek("01_baslangic");
             // -tanitim skips the four look-direction screenshots.
@@ -155,9 +155,9 @@ namespace Kargo
             // emptied while gifts arrive.
             StartCoroutine(Tikla(o));
             // Sohbet, beğeni ve takip olayları.
-            sc.TestOlay(new ObneRex.KKOlay { Tur = "chat", Metin = "katıl", Kisi = new ObneRex.KKKisi { Id = "aylin", Ad = "aylin" } });
-            sc.TestOlay(new ObneRex.KKOlay { Tur = "like", Adet = 15, Kisi = new ObneRex.KKKisi { Id = "x", Ad = "x" } });
-            sc.TestOlay(new ObneRex.KKOlay { Tur = "follow", Kisi = new ObneRex.KKKisi { Id = "y", Ad = "y" } });
+            arayuz.TestOlay(new ObneRex.KKOlay { Tur = "chat", Metin = "katıl", Kisi = new ObneRex.KKKisi { Id = "aylin", Ad = "aylin" } });
+            arayuz.TestOlay(new ObneRex.KKOlay { Tur = "like", Adet = 15, Kisi = new ObneRex.KKKisi { Id = "x", Ad = "x" } });
+            arayuz.TestOlay(new ObneRex.KKOlay { Tur = "follow", Kisi = new ObneRex.KKKisi { Id = "y", Ad = "y" } });
 
             if (!Var("-hediyesiz"))
             {
@@ -174,7 +174,7 @@ namespace Kargo
                 for (int i = 0; i < sira.Length; i++)
                 {
                     // Rose is sent with a count of 3; every other gift is sent with 1.
-                    sc.TestOlay(Hediye(sira[i], kisi[i % kisi.Length], sira[i] == "Rose" ? 3 : 1));
+                    arayuz.TestOlay(Hediye(sira[i], kisi[i % kisi.Length], sira[i] == "Rose" ? 3 : 1));
                     Log("eylem " + sira[i]);
                     // This gift gets three timed shots, at 0.6, 0.98 and 1.58 s after sending.
                     // Names carry 10 plus the gift's position, so position 4 gives 14a_, 14b_ and

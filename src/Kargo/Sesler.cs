@@ -254,7 +254,7 @@ namespace Kargo
         {
             // mandal oturuyor: metalik tık + hışırtı
             return Yap("kilit", 0.4f, (t, u) =>
-                Mathf.Sin(2f * Mathf.PI * 2400f * t) * Mathf.Exp(-t * 40f) * 1f +
+                Mathf.Sin(2f * Mathf.PI * 2400f * t) * Mathf.Exp(-t * 40f) +
                 Gurultu() * 0.3f * Mathf.Exp(-t * 8f) * (t > 0.08f ? 1f : 0f));
         }
 
@@ -459,10 +459,9 @@ namespace Kargo
                 if ((vurus % 2 == 1) && ARPEJ[sekiz] > -99)
                 {
                     float f = 523.25f * Mathf.Pow(2f, ARPEJ[sekiz] / 12f);
-                    float u = t0;
-                    w += (Mathf.Sin(2f * Mathf.PI * f * u) +
-                          0.25f * Mathf.Sin(2f * Mathf.PI * f * 4f * u) *
-                          Mathf.Exp(-u * 30f)) * Mathf.Exp(-u * 10f) * 0.28f;
+                    w += (Mathf.Sin(2f * Mathf.PI * f * t0) +
+                          0.25f * Mathf.Sin(2f * Mathf.PI * f * 4f * t0) *
+                          Mathf.Exp(-t0 * 30f)) * Mathf.Exp(-t0 * 10f) * 0.28f;
                 }
 
                 v[i] = w;
